@@ -794,6 +794,7 @@ namespace ZENLEREX.Client.Qc
 		{
 			GridInput myGrid = (GridInput)FindControl(this.GridInputName);
 			myGrid.AllowMerging = C1.Win.C1FlexGrid.AllowMergingEnum.RestrictCols;
+			myGrid.BeforeEdit += new C1.Win.C1FlexGrid.RowColEventHandler(this._GridInput_BeforeEdit);
 			ToolState();
 			// The form also reloads when opened as a copy, so a reopened form shows fresh data;
 			// the copy flag is then cleared so later loads do not count as copies again.
