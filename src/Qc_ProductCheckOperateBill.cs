@@ -361,7 +361,7 @@ namespace ZENLEREX.Client.Qc
 			// ClosedownFlag is parsed as an integer with no guard, so an empty or non-numeric
 			// value throws here; 0 is open, 1 and 2 are closed states, and only 2 lets the bill be
 			// reopened.
-			switch(int.Parse(((InputText)FindControl("ClosedownFlag")).Text))
+			switch(int.Parse(FindControl("ClosedownFlag").Text))
 			{
 				case 0 :
 				{
@@ -413,7 +413,7 @@ namespace ZENLEREX.Client.Qc
 				if(!Copy)
 					ToolStateData();
 				else
-					((InputText)FindControl("ClosedownFlag")).Text = "0";
+					FindControl("ClosedownFlag").Text = "0";
 			}
 			else
 			{
@@ -492,7 +492,7 @@ namespace ZENLEREX.Client.Qc
 			}
 			// Delete and update are refused for any nonzero close flag and for a reviewed bill,
 			// matching the buttons ToolStateData allows.
-			if(int.Parse(((InputText)FindControl("ClosedownFlag")).Text) != 0)
+			if(int.Parse(FindControl("ClosedownFlag").Text) != 0)
 			{
 				MessageWindow.Show("当前单据已关闭,不能删除！",StaticVariable.MessageBoxTitle,MessageBoxButtons.OK,MessageBoxIcon.Error);
 				return;
@@ -531,7 +531,7 @@ namespace ZENLEREX.Client.Qc
 				MessageWindow.Show("当前无可操作的单据！",StaticVariable.MessageBoxTitle,MessageBoxButtons.OK,MessageBoxIcon.Error);
 				return;
 			}
-			if(int.Parse(((InputText)FindControl("ClosedownFlag")).Text) != 0)
+			if(int.Parse(FindControl("ClosedownFlag").Text) != 0)
 			{
 				MessageWindow.Show("当前单据已关闭,不能修改！",StaticVariable.MessageBoxTitle,MessageBoxButtons.OK,MessageBoxIcon.Error);
 				return;
@@ -835,19 +835,19 @@ namespace ZENLEREX.Client.Qc
 				case Keys.PageDown ://下张
 					// The navigation keys act only while Ctrl is held, matching the Ctrl+Home,
 					// Ctrl+PageUp, Ctrl+PageDown and Ctrl+End tooltips.
-					if((int)(ModifierKeys & Keys.Control)==(int)Keys.Control && DownRowButton.Enabled)
+					if((ModifierKeys & Keys.Control)==Keys.Control && DownRowButton.Enabled)
 						DownRowButtonOperation();
 					break;
 				case Keys.PageUp ://上张
-					if((int)(ModifierKeys & Keys.Control)==(int)Keys.Control && TopRowButton.Enabled)
+					if((ModifierKeys & Keys.Control)==Keys.Control && TopRowButton.Enabled)
 						TopRowButtonOperation();
 					break;
 				case Keys.Home ://首张
-					if((int)(ModifierKeys & Keys.Control)==(int)Keys.Control && HeadRowButton.Enabled)
+					if((ModifierKeys & Keys.Control)==Keys.Control && HeadRowButton.Enabled)
 						HeadRowButtonOperation();
 					break;
 				case Keys.End ://末张
-					if((int)(ModifierKeys & Keys.Control)==(int)Keys.Control && EndRowButton.Enabled)
+					if((ModifierKeys & Keys.Control)==Keys.Control && EndRowButton.Enabled)
 						EndRowButtonOperation();
 					break;
 				case Keys.F4 :
