@@ -283,7 +283,6 @@ namespace ZENLEREX.Client.Qc
 		/// </summary>
 		private void ToolState()
 		{
-			InputCheckBox IsPonderation = (InputCheckBox)FindControl("IsPonderation");
 			switch(OperationState)
 			{
 				case (int)FrmBill.OperationStateType.Append :
@@ -688,8 +687,7 @@ namespace ZENLEREX.Client.Qc
 		private void GetBillIdCodeOperation()		//自动取ID和编码
 		{
 			//取公司缩写
-			InputComboBox MyICb;
-			MyICb = (InputComboBox)FindControl("CompanyID");
+			InputComboBox MyICb = (InputComboBox)FindControl("CompanyID");
 			// With no company selected no ID or code is generated, and the bill keeps whatever
 			// values it had.
 			if(MyICb.SelectedValue==null)
@@ -921,8 +919,7 @@ namespace ZENLEREX.Client.Qc
 				return;
 			}
 			
-			DataTable dtParameter;
-			dtParameter = new System.Data.DataTable("QueryCondition");
+			DataTable dtParameter = new DataTable("QueryCondition");
 			dtParameter.Columns.Add("Name");
 			dtParameter.Columns.Add("Value");
 
