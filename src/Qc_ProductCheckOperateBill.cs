@@ -428,7 +428,7 @@ namespace ZENLEREX.Client.Qc
 
 		}
 
-		private void ComputeButtonOperate()			//保存OperationStateType.Append . OperationStateType.Edit新增修改状态的操作
+		private void SaveButtonOperation()			//保存OperationStateType.Append . OperationStateType.Edit新增修改状态的操作
 		{
 			GridInput MyGridInput = (GridInput)this.FindControl("Grid");
 
@@ -744,7 +744,7 @@ namespace ZENLEREX.Client.Qc
 					QuitButtonOperation();
 					break;
 				case "SaveButton" :
-					ComputeButtonOperate();
+					SaveButtonOperation();
 					break;
 				case "DelButton" :
 					DelButtonOperation();
@@ -828,7 +828,7 @@ namespace ZENLEREX.Client.Qc
 					break;
 				case Keys.F6 ://保存
 					if(SaveButton.Enabled)
-						ComputeButtonOperate();
+						SaveButtonOperation();
 					break;
 				case Keys.PageDown ://下张
 					// The navigation keys act only while Ctrl is held, matching the Ctrl+Home,
@@ -923,10 +923,10 @@ namespace ZENLEREX.Client.Qc
 			dtParameter.Columns.Add("Name");
 			dtParameter.Columns.Add("Value");
 
-			DataRow MyRowQeury =  dtParameter.NewRow();
-			MyRowQeury["Name"] =  "CheckOperateTypeCode";
-			MyRowQeury["Value"] = FindControl("CheckOperateTypeCode").Text;
-			dtParameter.Rows.Add(MyRowQeury);
+			DataRow MyRowQuery =  dtParameter.NewRow();
+			MyRowQuery["Name"] =  "CheckOperateTypeCode";
+			MyRowQuery["Value"] = FindControl("CheckOperateTypeCode").Text;
+			dtParameter.Rows.Add(MyRowQuery);
 			DataSet outDataSet;
 			if(PublicServerOperation("Qc_ProductCheckOperate_AddQuery",dtParameter,out outDataSet))
 			{
